@@ -1183,7 +1183,7 @@ public class Uistuff : MonoBehaviour
         close_others();
         // Only a changed choice resets the tuned level to 2, so returning to Auto Tune restarts
         // tuning from 2.
-        if (PlayerPrefs.GetInt("quality", 4) != qq)
+        if (PlayerPrefs.GetInt("quality", 5) != qq)
         {
             PlayerPrefs.SetInt("quality", qq);
             PlayerPrefs.SetInt("quality_auto", 2);

@@ -42,14 +42,16 @@ public class World : MonoBehaviour
 
     public static void Warn(string fmt, params object[] args)
     {
-        Log(fmt, args);
-        ui.msg_line(format(fmt, args));
+        string line = format(fmt, args);
+        Log(line);
+        ui.msg_line(line);
     }
 
     public static void Bigmsg(string fmt, params object[] args)
     {
-        Log(fmt, args);
-        ui.ui_bigmsg(format(fmt, args), 0);
+        string line = format(fmt, args);
+        Log(line);
+        ui.ui_bigmsg(line, 0);
     }
 
     public static string getlogfile() => logfile;

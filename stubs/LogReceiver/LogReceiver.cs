@@ -17,10 +17,11 @@ public static class LogReceiver
         app.MapPost("/api/FileUpload/upload", async (IFormFile file) =>
         {
             string folder = Path.Combine(dir, DateTime.UtcNow.Ticks.ToString());
+            string path = Path.Combine(folder, Path.GetFileName(file.FileName));
             Directory.CreateDirectory(folder);
-            using (FileStream s = File.Create(Path.Combine(folder, Path.GetFileName(file.FileName))))
+            using (FileStream s = File.Create(path))
                 await file.CopyToAsync(s);
-            Console.WriteLine("saved " + Path.Combine(folder, file.FileName));
+            Console.WriteLine("saved " + path);
             return Results.Ok();
         }).DisableAntiforgery();
         return app;

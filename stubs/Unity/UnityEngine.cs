@@ -73,7 +73,10 @@ namespace UnityEngine
         {
             T c = GetComponent<T>();
             foreach (Transform t in transform)
-                if (c == null) c = t.gameObject.GetComponentInChildren<T>();
+            {
+                if (c != null) break;
+                c = t.gameObject.GetComponentInChildren<T>();
+            }
             return c;
         }
     }

@@ -195,7 +195,7 @@ public class Uistuff : MonoBehaviour
 
 
         use_quality();       // user quality setting - can override to lower if fps is low
-        int q = get_quality();
+        int q = quality_auto ? -1 : get_quality();   // Auto Tune shows as Auto Tune, not its tuned level
 
         string[] names = QualitySettings.names;
 
@@ -831,6 +831,7 @@ public class Uistuff : MonoBehaviour
             touch_enable(true);
             if (escbutton != null)
                 escbutton.SetActive(true);
+            ispaused = false;
             return;
 
         }
@@ -1337,7 +1338,8 @@ public class Uistuff : MonoBehaviour
     public void ui_joystick_enable_off()
     {
         joyison = false;
-        joystick_attack.SetActive(true);
+        joystick_attack.SetActive(false);
+        joystick_look.SetActive(false);
         World.set_islook(false);
         World.Bigmsg("Joystick Disabled");
     }

@@ -90,6 +90,13 @@ public class MenuTests
         h.Run("ui_options_back");
         Assert.True(Uistuff.quality_auto);
         Assert.Equal(2, QualitySettings.GetQualityLevel());
+
+        // Auto Tune stays on across a restart and an unchanged options visit.
+        h = new Host();
+        Assert.Equal(0, h.ui.tdropdown.value);
+        h.Run("ui_options");
+        h.Run("ui_options_back");
+        Assert.True(Uistuff.quality_auto);
     }
 
     [Fact]
@@ -133,12 +140,16 @@ public class MenuTests
         Assert.True(World.islook);
         Assert.Contains("big: Joystick Disabled", h.Run("ui_joystick_toggle"));
         Assert.False(World.islook);
+        Assert.DoesNotContain("joystick_", h.Panels());
 
         Assert.Contains("touch enabled", h.Run("ui_touch"));
+        h.Run("ui_menu");
         h.Run("ui_play");
-        Assert.Contains("joystick_look joystick_attack UI_Canvas_StarterAssetsInputs_Joysticks b_touch Esc", h.Panels());
+        Assert.Equal("panels: UI_Canvas_StarterAssetsInputs_Joysticks b_touch Esc", h.Panels());
         Assert.True(TouchSimulation.enabled);
         Assert.True(World.touch);
+        h.Run("ui_pause False");
+        Assert.Contains("mainmenu", h.Panels());
         h.Run("ui_touch");
         h.Run("ui_play");
         Assert.False(TouchSimulation.enabled);

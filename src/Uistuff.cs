@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using St = System.String;
-using Io = System.IO;
 using Net = System.Net;
 
 using UnityEngine.Events;
@@ -382,7 +380,7 @@ public class Uistuff : MonoBehaviour
     /// when isred goes from true to false, tracked through wasred. A shown notice is red or green
     /// by isred and stays up 190 seconds.
     /// </summary>
-    public void ui_notice(St x)
+    public void ui_notice(string x)
     {
         if (notice_hidden)
         {
@@ -636,7 +634,7 @@ public class Uistuff : MonoBehaviour
         saymenu.SetActive(true);
     }
 
-    public void ui_say(St words)
+    public void ui_say(string words)
     {
         World.sendmsg(string.Format("{0}: {1}", World.get_me().username, words));
         saymenu.SetActive(false);

@@ -94,11 +94,11 @@ public class Uistuff : MonoBehaviour
     GameObject but1, but2, but3;
     TMP_Text num1, num2, num3;
     /// <summary>
-    /// m marks the map this client currently votes for, d holds the change last sent, and
-    /// total_votes sums the changes received.
+    /// myvote marks the map this client currently votes for, votechange holds the change last sent,
+    /// and total_votes sums the changes received.
     /// </summary>
-    bool[] m = new bool[3];
-    int[] d = new int[3];
+    bool[] myvote = new bool[3];
+    int[] votechange = new int[3];
     int[] total_votes = new int[3];
 
     public TMP_InputField server_ip;
@@ -908,8 +908,8 @@ public class Uistuff : MonoBehaviour
 
     public void reset_voting()
     {
-        m = new bool[3];
-        d = new int[3];
+        myvote = new bool[3];
+        votechange = new int[3];
         total_votes = new int[3];
         // Only refreshes the labels with the zeroed totals.
         getvotes(0, 0, 0);
@@ -932,7 +932,7 @@ public class Uistuff : MonoBehaviour
 
             for (int i = 0; i < 3; i++)
             {
-                m[i] = false;
+                myvote[i] = false;
                 total_votes[i] = 0;
             }
 
@@ -1012,18 +1012,18 @@ public class Uistuff : MonoBehaviour
     /// </summary>
     void dovote(int n)
     {
-        if (m[n]) return;
+        if (myvote[n]) return;
 
         for (int i = 0; i < 3; i++)
         {
-            d[i] = 0;
-            if (m[i]) d[i] = -1;
-            m[i] = false;
+            votechange[i] = 0;
+            if (myvote[i]) votechange[i] = -1;
+            myvote[i] = false;
         }
-        d[n] = 1;
+        votechange[n] = 1;
 
-        World.net_sendvote(d[0], d[1], d[2]);   // d have the set or change value
-        m[n] = true;
+        World.net_sendvote(votechange[0], votechange[1], votechange[2]);   // votechange has the set or change value
+        myvote[n] = true;
 
     }
 

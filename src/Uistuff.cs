@@ -365,7 +365,6 @@ public class Uistuff : MonoBehaviour
 
         Cursor.visible = (dohide) ? false : true;
         Cursor.lockState = (dohide) ? CursorLockMode.Locked : CursorLockMode.None;
-        Cursor.visible = (dohide) ? false : true;
     }
 
     static public void ui_setred(bool x)
@@ -1156,10 +1155,7 @@ public class Uistuff : MonoBehaviour
     public void use_quality()
     {
         // 5 is the default if no key - so sould be equals to QualitySettings.SetQualityLevel(5, true) in main setup  5 = ultra
-        int q = -1;
-
-        q = 5;
-        int qq = PlayerPrefs.GetInt("quality", q);      // this is a manul selection by the user to leave auto leel    
+        int qq = PlayerPrefs.GetInt("quality", 5);      // this is a manul selection by the user to leave auto leel    
         if (qq == -1)
         {
             // start with qulity 2 and see if fps is too high/low - ether way uestting ona manual mode and disable all all
@@ -1268,8 +1264,6 @@ public class Uistuff : MonoBehaviour
     private
     async void ui_sendlog_now(String thereason, String logdata)
     {
-        TMP_InputField uinput = sendpanel.GetComponentInChildren<TMP_InputField>();
-
         World.Bigmsg("Sending {0}", World.getlogfile());
 
         FileUploader h = new FileUploader();

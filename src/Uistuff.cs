@@ -350,9 +350,8 @@ public class Uistuff : MonoBehaviour
 
     public void kill_myself()
     {
-        // This line updates an existing comment: the restart is handled in Update one second after
-        // the self-hit.
-        World.get_me().dohit(10, Vector3.up, Vector3.right, World.get_pid(), 0);
+        // The restart is handled in Update one second after the self-hit.
+        World.get_me().dohit(Player.FULL_HEALTH, Vector3.up, Vector3.right, World.get_pid(), 0);
 
         do_restart = Time.time + 1;   //  did restart immedialy but no respawn time penalty so renter network
 

@@ -27,7 +27,7 @@ public class FileUploader
     byte[] lastmb(byte[] xin)
     {
         int sz = 100000;
-        // Inputs of exactly 100,000 bytes or fewer come back as the same array, not a copy.
+        // Inputs of fewer than 100,000 bytes come back as the same array, not a copy.
         if (xin.Length < sz) return xin;
         byte[] a = new byte[sz];
         // Keeps the tail: for a 250,000-byte input the copy starts at index 150,000, so the newest
